@@ -1,0 +1,14 @@
+using System.Windows;
+using System.Windows.Controls;
+using GallaVia.RenviNix.Connection;
+using GallaVia.RenviNix;
+using GallaVia.RenviNix.Model;
+using GallaVia.RenviNix.General;
+
+namespace ZenleRa
+{
+    /// <summary>
+    /// Raised with the contact that changed.
+    /// </summary>
+    public delegate void ContactChanged(Contact contact);
+}
