@@ -16,7 +16,7 @@ namespace GallaVia.RenviNix.Connection
     /// </summary>
     public class AddContact
     {
-        private const string HOST = "https://api.gallavia.example/";
+        private static readonly string HOST = Environment.GetEnvironmentVariable("GALLAVIA_HOST") ?? "https://api.gallavia.example/";
         private const string PATH = @"user/contact/add/";
 
         private static Uri Url

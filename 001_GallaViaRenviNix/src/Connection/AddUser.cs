@@ -2,7 +2,6 @@ using System;
 using GallaVia.RenviNix.Model;
 using System.IO;
 using System.Net;
-using GallaVia.RenviNix.Contracts;
 using GallaVia.RenviNix.Exceptions;
 using System.Text;
 using System.Xml.Linq;
@@ -18,7 +17,7 @@ namespace GallaVia.RenviNix.Connection
     /// </summary>
     public class AddUser
     {
-        private const String HOST = "https://api.chatservice.example/";
+        private static readonly string HOST = Environment.GetEnvironmentVariable("GALLAVIA_HOST") ?? "https://api.chatservice.example/";
         private const String PATH = "user/create/";
 
         private static Uri Url

@@ -1,4 +1,3 @@
-using GallaVia.RenviNix.Contracts;
 using GallaVia.RenviNix.Model;
 using System;
 using System.Collections.Generic;
@@ -16,7 +15,7 @@ namespace GallaVia.RenviNix.Connection
     /// </summary>
     public class DeleteMessage
     {
-        private const String HOST = "https://api.chatservice.example/";
+        private static readonly string HOST = Environment.GetEnvironmentVariable("GALLAVIA_HOST") ?? "https://api.chatservice.example/";
         private const String PATH = "msg/delete/";
         private const String PATH_ALL = "msg/deleteall/";
 

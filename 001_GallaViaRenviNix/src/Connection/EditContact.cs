@@ -1,4 +1,3 @@
-using GallaVia.RenviNix.Contracts;
 using GallaVia.RenviNix.Exceptions;
 using System;
 using System.Globalization;
@@ -16,7 +15,7 @@ namespace GallaVia.RenviNix.Connection
     /// </summary>
     public class EditContact
     {
-        private const String HOST = "https://api.chatservice.example/";
+        private static readonly string HOST = Environment.GetEnvironmentVariable("GALLAVIA_HOST") ?? "https://api.chatservice.example/";
         private const String PATH = "user/contact/relations/";
 
         private static Uri Url

@@ -1,4 +1,3 @@
-using GallaVia.RenviNix.Contracts;
 using System;
 using System.Globalization;
 using System.IO;
@@ -15,7 +14,7 @@ namespace GallaVia.RenviNix.Connection
     /// </summary>
     public class EditProfile
     {
-        private const String HOST = "https://api.chatservice.example/";
+        private static readonly string HOST = Environment.GetEnvironmentVariable("GALLAVIA_HOST") ?? "https://api.chatservice.example/";
         private const String PATH = "user/profileedit/";
 
         private static Uri Url

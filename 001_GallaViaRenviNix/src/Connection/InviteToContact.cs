@@ -15,7 +15,7 @@ namespace GallaVia.RenviNix.Connection
     /// </summary>
     public class InviteToContact
     {
-        private const string HOST = "https://api.gallavia.example/";
+        private static readonly string HOST = Environment.GetEnvironmentVariable("GALLAVIA_HOST") ?? "https://api.gallavia.example/";
         private const string PATH = @"user/contact/invite/";
 
         private static Uri Url

@@ -17,7 +17,7 @@ namespace GallaVia.RenviNix.Connection
     /// </summary>
     public class ListMessagesSyncronize
     {
-        private const string HOST = "https://api.gallavia.example/";
+        private static readonly string HOST = Environment.GetEnvironmentVariable("GALLAVIA_HOST") ?? "https://api.gallavia.example/";
         private const string PATH = @"msg/listpvtdel/";
 
         private static Uri Url

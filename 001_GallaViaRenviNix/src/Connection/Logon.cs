@@ -17,7 +17,7 @@ namespace GallaVia.RenviNix.Connection
     public class Logon
     {
         // URI para login
-        private const string HOST = "https://api.gallavia.example/";
+        private static readonly string HOST = Environment.GetEnvironmentVariable("GALLAVIA_HOST") ?? "https://api.gallavia.example/";
         private const string PATH = @"user/login/";
 
         private static Uri Url

@@ -1,4 +1,3 @@
-using GallaVia.RenviNix.Contracts;
 using GallaVia.RenviNix.Exceptions;
 using System;
 using System.Globalization;
@@ -15,7 +14,7 @@ namespace GallaVia.RenviNix.Connection
     /// </summary>
     public class PrivateLogout
     {
-        private const String HOST = "https://api.chatservice.example/";
+        private static readonly string HOST = Environment.GetEnvironmentVariable("GALLAVIA_HOST") ?? "https://api.chatservice.example/";
         private const String PATH = "user/private/leave_tmp/";
 
         private static Uri Url

@@ -19,7 +19,7 @@ namespace GallaVia.RenviNix.Connection
         /// <summary>
         /// Every endpoint in this library shares this host; only PATH differs.
         /// </summary>
-        private const string HOST = "https://api.gallavia.example/";
+        private static readonly string HOST = Environment.GetEnvironmentVariable("GALLAVIA_HOST") ?? "https://api.gallavia.example/";
         private const string PATH = @"user/searchuser/";
 
         /// <summary>

@@ -34,7 +34,7 @@ namespace GallaVia.RenviNix.Connection
 		/// <summary>
 		/// Host do serviço
 		/// </summary>
-		private const string HOST = "https://api.gallavia.com/";
+		private static readonly string HOST = Environment.GetEnvironmentVariable("GALLAVIA_HOST") ?? "https://api.gallavia.com/";
 		/// <summary>
 		/// Caminho do serviço de configuração de CONVERSA como privada
 		/// </summary>
@@ -117,9 +117,7 @@ namespace GallaVia.RenviNix.Connection
 				postData.AppendFormat("&person_from={0}", idPersonFrom);
 				// chatIds is sent unescaped; the comma list passes as is in a form body.
 				postData.AppendFormat("&chat_id={0}", chatIds);
-				// bool formats as "True" or "False" here, not the "y"/"n" used by the other
-				// services.
-				postData.AppendFormat("&private={0}", isPrivate);
+				postData.AppendFormat("&private={0}", isPrivate ? "y" : "n");
 
 
 				// transforma a mensagem em bytes

@@ -6,7 +6,6 @@ using System.IO;
 using System.Xml.Linq;
 using System.Linq;
 using GallaVia.RenviNix.Utilitys;
-using GallaVia.RenviNix.Contracts;
 
 namespace GallaVia.RenviNix.Connection
 {
@@ -15,7 +14,7 @@ namespace GallaVia.RenviNix.Connection
     /// </summary>
     public class SetReadMessage
     {
-        private const String HOST = "https://api.chatservice.example/";
+        private static readonly string HOST = Environment.GetEnvironmentVariable("GALLAVIA_HOST") ?? "https://api.chatservice.example/";
         private const String PATH = "msg/saw/";
 
         private static Uri Url

@@ -32,7 +32,7 @@ namespace GallaVia.RenviNix.Connection
 		/// <summary>
 		/// Host do serviço
 		/// </summary>
-		private const string HOST = "https://api.gallavia.com/";
+		private static readonly string HOST = Environment.GetEnvironmentVariable("GALLAVIA_HOST") ?? "https://api.gallavia.com/";
 		/// <summary>
 		/// Caminho do serviço de digitação
 		/// </summary>

@@ -1,0 +1,9 @@
+namespace GallaVia.RenviNix.Model
+{
+    public enum MessageStatusType
+    {
+        Sent,
+        Pushed,
+        Read
+    }
+}
