@@ -6,7 +6,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using GallaVia.RenviNix.Model;
 using System.Diagnostics;
-using GallaVia.Elements;
 using GallaVia.RenviNix.Connection;
 
 namespace ZenleRa

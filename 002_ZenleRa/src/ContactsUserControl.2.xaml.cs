@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using GallaVia.RenviNix.Connection;
 using GallaVia.RenviNix;
 using GallaVia.RenviNix.Model;
-using GallaVia.RenviNix.General;
 
 namespace ZenleRa
 {

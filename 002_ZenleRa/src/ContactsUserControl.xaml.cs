@@ -1,8 +1,6 @@
 using GallaVia.RenviNix.Connection;
 using GallaVia.RenviNix.Model;
-using GallaVia.RenviNix.Util;
 using ZenleRa.Globalization;
-using ZenleRa.Pages;
 using ZenleRa.Utilitys;
 using System;
 using System.Collections.Generic;

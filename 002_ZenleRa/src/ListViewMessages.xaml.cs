@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Linq;
 using GallaVia.RenviNix.Connection;
 using System.Globalization;
-using GallaVia.RenviNix.Enum;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using ZenleRa.Globalization;

@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Diagnostics;
-using GallaVia.RenviNix;
+using Connection = GallaVia.RenviNix.Connection;
 
 namespace ZenleRa
 {

@@ -144,7 +144,7 @@ namespace ZenleRa
                 String text = this.textBoxContactName.Text.ToLower();
                 if (this.radioUsers.IsChecked.Value)
                 {
-                    filtrados = SearchUser.Search(SystemSession.Instance.User.SecurityData, text);
+                    filtrados = GallaVia.RenviNix.Connection.SearchUser.Search(SystemSession.Instance.User.SecurityData, text);
 
                     List<User> users = filtrados.Cast<User>().ToList();
 

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using GallaVia.RenviNix.Connection;
 using GallaVia.RenviNix;
 using GallaVia.RenviNix.Model;
-using GallaVia.RenviNix.General;
 
 namespace ZenleRa
 {

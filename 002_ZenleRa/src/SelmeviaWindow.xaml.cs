@@ -48,14 +48,14 @@ namespace ZenleRa
             {
                 // Managers are created only when the session has none, so a session that already
                 // holds them keeps using them.
-                session.AddContactManager(new ContactsManager());
+                session.AddContactManager(new ContactsManager(session.PrivateMode));
             }
             contacts.Manager = session.ContactsManager;
 
             // Recents
             if (session.RecentsManager == null)
             {
-                session.AddRecentsManager(new RecentMessagesManager());
+                session.AddRecentsManager(new RecentMessagesManager(session.PrivateMode));
             }
             recentMessages.Manager = session.RecentsManager;
 
@@ -117,7 +117,7 @@ namespace ZenleRa
                     {
                         if (!session.PrivateContactMessages.ContainsKey(personId))
                         {
-                            session.PrivateContactMessages.Add(personId, new MessagesManager(session.User.SecurityData, personId));
+                            session.PrivateContactMessages.Add(personId, new MessagesManager(session.User.SecurityData, personId, session.PrivateMode));
                         }
                         
                         messagesManager = session.PrivateContactMessages[personId];
@@ -126,7 +126,7 @@ namespace ZenleRa
                     {
                         if (!session.ContactMessages.ContainsKey(personId))
                         {
-                            session.ContactMessages.Add(personId, new MessagesManager(session.User.SecurityData, personId));
+                            session.ContactMessages.Add(personId, new MessagesManager(session.User.SecurityData, personId, session.PrivateMode));
                         }
                         messagesManager = session.ContactMessages[personId];
                     }

@@ -7,6 +7,7 @@ using System.IO;
 using System.Windows.Threading;
 using GallaVia.RenviNix.Model;
 using ZenleRa.Utilitys;
+using File = System.IO.File;
 
 namespace ZenleRa {
     /// <summary>
