@@ -90,7 +90,7 @@ public class ChatServer
             {
                 var equals = pair.IndexOf('=');
                 if (equals > 0)
-                    form.Fields[Uri.UnescapeDataString(pair[..equals])] = Uri.UnescapeDataString(pair[(equals + 1)..]);
+                    form.Fields.Add(KeyValuePair.Create(Uri.UnescapeDataString(pair[..equals]), Uri.UnescapeDataString(pair[(equals + 1)..])));
             }
             return form;
         }
@@ -120,7 +120,7 @@ public class ChatServer
                 }
                 else
                 {
-                    form.Fields[name] = Encoding.UTF8.GetString(value);
+                    form.Fields.Add(KeyValuePair.Create(name, Encoding.UTF8.GetString(value)));
                 }
             }
             start = next < 0 ? -1 : partEnd;
@@ -131,13 +131,19 @@ public class ChatServer
 
 public class Form
 {
-    public Dictionary<string, string> Fields { get; } = new Dictionary<string, string>();
+    public List<KeyValuePair<string, string>> Fields { get; } = new List<KeyValuePair<string, string>>();
     public string FileName { get; set; }
     public byte[] FileData { get; set; }
 
+    // The first value of the field; a field can come twice, as person_id does in msg/recent/.
     public string this[string name]
     {
-        get { return Fields.TryGetValue(name, out var value) ? value : null; }
+        get { return Values(name).FirstOrDefault(); }
+    }
+
+    public IEnumerable<string> Values(string name)
+    {
+        return Fields.Where(f => f.Key == name).Select(f => f.Value);
     }
 }
 

@@ -333,9 +333,11 @@ public class ChatService
     {
         var me = session.PersonId;
         var isPrivate = PrivateFlag(session, form["private"]);
+        // The session's person_id comes first; a second one names the conversation asked for.
+        var asked = form.Values("person_id").Skip(1).FirstOrDefault();
         var conversations = messages.Where(m => (m.From == me || m.To == me) && !m.DeletedBy.Contains(me) && m.Private == isPrivate)
             .GroupBy(m => m.From == me ? m.To : m.From)
-            .Where(g => form["person_id"] == null || g.Key.ToString() == form["person_id"]).ToList();
+            .Where(g => asked == null || g.Key.ToString() == asked).ToList();
 
         return User(E("total_messages", conversations.Sum(g => g.Count())),
             E("total_not_read", conversations.Sum(g => g.Count(m => m.To == me && !m.Read))),
