@@ -230,6 +230,7 @@ namespace ZenleRa
             // A type missing from this list gets no view button.
             switch(fileContent) {
                 case FileContentType.YoutubeUrl:
+                case FileContentType.Image:
                 case FileContentType.Image_Jpg:
                 case FileContentType.Image_Png:
                 case FileContentType.Image_Bmp:

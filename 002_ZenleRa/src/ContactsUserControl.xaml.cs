@@ -159,10 +159,8 @@ namespace ZenleRa
             try
             {
                 bool setar = true;
-                // The button text decides the direction, and it is compared with a literal here
-                // while the selection handler sets it from SelmeviaDictionary. The two must match or
-                // the click always marks the contact private.
-                if ((buttonPrivate.Content as string) == ("Not private"))
+                // The button text, set by the selection handler, decides the direction.
+                if ((buttonPrivate.Content as string) == SelmeviaDictionary.contacts_Not_Private)
                     setar = false;
 
                 Contact contact = listViewContatos.SelectedItem as Contact;
@@ -186,7 +184,7 @@ namespace ZenleRa
                 String message = ErrorMessages.contacts_Private;
                 // The error message is chosen by the same text check as above, so it follows the
                 // button caption, not the outcome.
-                if ((buttonPrivate.Content as string) == ("Not private"))
+                if ((buttonPrivate.Content as string) == SelmeviaDictionary.contacts_Not_Private)
                     message = ErrorMessages.contacts_NotPrivate;
 
                 MessageBox.Show(message,"Ooops", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -224,7 +222,7 @@ namespace ZenleRa
             catch (Exception)
             {
                 String message = "Não foi possível bloquear o contato.\nTente novamente.";
-                if ((buttonBlock.Content as String) == "Unlock")
+                if ((buttonBlock.Content as String) == SelmeviaDictionary.contacts_Unlock)
                     message = "Não foi possível desbloquear o contato.\nTente novamente.";
 
                 MessageBox.Show(message, "Ooops", MessageBoxButton.OK, MessageBoxImage.Warning);

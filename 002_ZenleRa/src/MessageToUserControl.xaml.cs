@@ -193,9 +193,9 @@ namespace ZenleRa
         {
             Contact ret = null;
 
-            // With a count above 1, index 1 is taken as the picked recipient; while none is picked
-            // it is the text box, the cast gives null and the next line throws.
-            if (this.panelContatcts.Children.Count > 1)
+            // The label and the text box are always there; a third child at index 1 is the picked
+            // recipient.
+            if (this.panelContatcts.Children.Count > 2)
             {
                 ContactForMessageUserControl child = this.panelContatcts.Children[1] as ContactForMessageUserControl;
                 ret = new Contact();

@@ -86,6 +86,7 @@ namespace ZenleRa
             // The cast throws if the session user is not a Person.
             SetImageProfile(((Person)session.User).ImageUrl);
             recentMessages.NewMessageRequested += (s, e) => { listViewMessages.NewMessageMode = true; };
+            recentMessages.SelectionChanged += new RecentMessegeSelectionChanged(recentMessages_SelectionChanged);
             contacts.ContactDetailsChatSelmevia += new ContactChanged(contactDetails_ContactDetailsChatSelmevia);
         }
         private void dispatcherTimerNotification_Tick(object sender, EventArgs e)
@@ -299,7 +300,7 @@ namespace ZenleRa
                         if (ev.Error != null) throw new Exception();
 
                         Message receivedMessage = ev.Result as Message;
-                        MessagesManager messagesManager = session.ContactMessages[personId];
+                        MessagesManager messagesManager = session.PrivateMode ? session.PrivateContactMessages[personId] : session.ContactMessages[personId];
                         messagesManager.AddSentMessage(receivedMessage);
                         fileUploadProgress.Visibility = Visibility.Collapsed;
                     }
