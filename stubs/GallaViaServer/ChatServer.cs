@@ -27,11 +27,6 @@ public class ChatServer
         new Thread(Listen) { IsBackground = true }.Start();
     }
 
-    public void Stop()
-    {
-        listener.Close();
-    }
-
     private void Listen()
     {
         while (true)
