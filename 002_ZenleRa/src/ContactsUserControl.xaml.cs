@@ -236,7 +236,7 @@ namespace ZenleRa
 				MessageBoxResult result = MessageBox.Show(SelmeviaDictionary.confirm_DeleteContact, SelmeviaDictionary.confirm_Title, MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No);
 
 				// The dialog defaults to No, so closing it or pressing Escape never deletes.
-				if (result.HasFlag(MessageBoxResult.Yes))
+				if (result == MessageBoxResult.Yes)
 				{
 					// Failures after the user confirms are swallowed here, so the outer warning
 					// only covers the dialog itself. When the server call throws, the contact

@@ -302,7 +302,7 @@ namespace ZenleRa
 
                 // Only an explicit Yes continues. The dialog defaults to No, so closing it leaves
                 // the messages untouched.
-                if (dlgResult.HasFlag(MessageBoxResult.Yes))
+                if (dlgResult == MessageBoxResult.Yes)
                 {
                     try
                     {
@@ -375,7 +375,7 @@ namespace ZenleRa
             {
                 var dlgResult = MessageBox.Show(SelmeviaDictionary.confirm_PrivateMessages, SelmeviaDictionary.confirm_Title, MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No);
 
-                if (dlgResult.HasFlag(MessageBoxResult.Yes))
+                if (dlgResult == MessageBoxResult.Yes)
                 {
                     try
                     {           

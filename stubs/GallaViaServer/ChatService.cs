@@ -19,12 +19,16 @@ public class ChatService
     private readonly List<ChatMessage> messages = new List<ChatMessage>();
     private readonly HashSet<(ulong From, ulong To)> typing = new HashSet<(ulong From, ulong To)>();
     private readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
+    // The thumbnail of a file that is not an image: a blank 1x1 PNG, stored once.
+    private readonly string blankThumbUrl;
     private ulong lastId;
     private int lastDeviceId;
 
     public ChatService(string baseUrl)
     {
         this.baseUrl = baseUrl;
+        blankThumbUrl = Store("blank.png", Convert.FromBase64String(
+            "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAAC0lEQVR4nGNgAAIAAAUAAXpeqz8AAAAASUVORK5CYII="));
     }
 
     private static long Now
@@ -240,7 +244,7 @@ public class ChatService
         var message = NewMessage(session.PersonId, to.Id, Path.GetFileName(form.FileName), session.PrivateMode);
         message.FileUrl = Store(form.FileName, form.FileData);
         message.FileType = FileType(form.FileName);
-        message.FileThumbUrl = message.FileType == "image" ? message.FileUrl : "";
+        message.FileThumbUrl = message.FileType == "image" ? message.FileUrl : blankThumbUrl;
         return User(new XElement("chat", E("chat_id", message.Id), E("sent_unix", message.Sent),
             E("file_url", message.FileUrl), E("file_thumb_url", message.FileThumbUrl), E("file_type", message.FileType)));
     }
