@@ -223,8 +223,8 @@ namespace ZenleRa
 							if (item.UserIsTyping)
 							{
 								// A typing notice takes the date of the current last message, so
-								// it sorts at the end; this needs at least one message present.
-								item.CreatedDate = this.messages.Last().CreatedDate;
+								// it sorts at the end, or the current time when there is none.
+								item.CreatedDate = this.messages.Count > 0 ? this.messages.Last().CreatedDate : DateTime.Now;
 							}
 
 							// A message with the same Id is replaced, so re-fetched messages are
@@ -233,10 +233,12 @@ namespace ZenleRa
 
 							if (message != null)
 							{
-								this.messages.Remove(message);
+								this.messages[this.messages.IndexOf(message)] = item;
 							}
-
-							this.messages.Add(item);
+							else
+							{
+								this.messages.Add(item);
+							}
 						}
 					}
 

@@ -545,11 +545,11 @@ namespace ZenleRa
                     {
                         manager = session.ContactMessages[personId];
                     }
-                    // A typing notification needs the id of the last message, so nothing is sent
-                    // for a conversation with no messages.
-                    if (manager.Messages.Count > 0)
+                    // A typing notification needs the id of the last message that is not a typing
+                    // notice, so nothing is sent for a conversation with no such message.
+                    if (manager.Messages.Any(m => !m.UserIsTyping))
                     {
-                        ulong lastId = manager.Messages.Last().Id;
+                        ulong lastId = manager.Messages.Last(m => !m.UserIsTyping).Id;
                         UserIsTyping.IsTyping(session.User.SecurityData, personId, lastId, !userIsTyping);
                     }
                 }
