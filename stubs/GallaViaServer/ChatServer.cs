@@ -90,8 +90,8 @@ public class ChatServer
             return form;
         }
 
-        // Each part begins at CRLF--boundary. The closing boundary may be missing, and a ';' may
-        // follow the field name, as EditProfile writes them.
+        // Each part begins at CRLF--boundary; a ';' may follow the field name, as EditProfile
+        // writes it.
         var delimiter = Encoding.ASCII.GetBytes("\r\n--" + boundary.Groups[1].Value);
         var data = Encoding.ASCII.GetBytes("\r\n").Concat(body).ToArray();
         var start = data.AsSpan().IndexOf(delimiter);

@@ -80,6 +80,10 @@ namespace GallaVia.RenviNix.Tests
             GetUserProfile.Get(read);
             Assert.Equal("Ana Maria", read.Name);
             Assert.Equal(imageUrl, read.ImageUrl);
+
+            EditProfile.Edit(user, photo);
+            Assert.Equal("Ana Maria", user.Name);
+            Assert.Equal("2", user.CellNumber);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using GallaVia.RenviNix.Connection;
 using GallaVia.RenviNix.Model;
@@ -76,6 +77,46 @@ namespace GallaVia.RenviNix.Tests
 
             var listed = ListUser.List(user.SecurityData, name).Single();
             Assert.Equal(friend.SecurityData.PersonId, listed.SecurityData.PersonId);
+        }
+
+        [Fact]
+        public void FormCharactersInTheTextReachTheServiceWhole()
+        {
+            var name = "ana&co+" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var friend = AddUser.Create(name, "p&ss=w+rd", "ana@mail.example", "device");
+
+            var security = Logon.Authenticate(name, "p&ss=w+rd", "device");
+
+            Assert.Equal(friend.SecurityData.PersonId, security.PersonId);
+            var user = Service.NewUser();
+            Assert.Equal(security.PersonId, SearchUser.Search(user.SecurityData, name).Single().SecurityData.PersonId);
+            Assert.Equal(security.PersonId, ListUser.List(user.SecurityData, name).Single().SecurityData.PersonId);
+            Assert.Equal(security.PersonId, AddContact.Create(user.SecurityData, name, ContactType.Selmevia, false, null, "", "Ana & Co").PersonId);
+            Assert.True(InviteToContact.Invite(user.SecurityData, "ana&co@mail.example", "Ven & habla"));
+        }
+
+        [Fact]
+        public void ServiceErrorsCarryTheirTextWithoutMarkup()
+        {
+            var security = new Security(1, 1, "expired");
+            var message = new Message(5, DateTime.Now, 1, 2);
+            var calls = new Action[]
+            {
+                () => ListUser.List(security, "ana"),
+                () => SearchUser.Search(security, "ana"),
+                () => AddContact.Create(security, "ana", ContactType.Selmevia),
+                () => EditContact.Edit(security, 2),
+                () => PostMessage.Post(security, 2, "Hola", ContactType.Person),
+                () => UserIsTyping.IsTyping(security, 2, 5),
+                () => SetReadMessage.SetRead(security, 2),
+                () => SetPrivateMessage.SetPrivate(security, new List<Message> { message }),
+                () => DeleteMessage.Delete(security, new List<Message> { message }),
+                () => DeleteMessage.DeleteAll(security, 2),
+                () => PrivateLogon.Authenticate(security, "secret"),
+            };
+
+            foreach (var call in calls)
+                Assert.Equal("Invalid access code", Assert.ThrowsAny<Exception>(call).Message);
         }
     }
 }

@@ -43,7 +43,7 @@ namespace GallaVia.RenviNix.Connection
                 var buffer = new StringBuilder();
 
                 buffer.Append(security.ToHttpParameter());
-                buffer.AppendFormat("&username={0}", userName);
+                buffer.AppendFormat("&username={0}", Uri.EscapeDataString(userName));
                 // The contact type is sent as its numeric enum value.
                 buffer.AppendFormat("&com_type={0}", (int)contactType);
 
@@ -58,19 +58,19 @@ namespace GallaVia.RenviNix.Connection
                 if (person_id > 0)
                     buffer.AppendFormat("&contact_person_id={0}", person_id);
                 if (!string.IsNullOrWhiteSpace(email))
-                    buffer.AppendFormat("&email={0}", email);
+                    buffer.AppendFormat("&email={0}", Uri.EscapeDataString(email));
                 if (!string.IsNullOrWhiteSpace(imageUrl))
-                    buffer.AppendFormat("&image_url={0}", imageUrl);
+                    buffer.AppendFormat("&image_url={0}", Uri.EscapeDataString(imageUrl));
 
                 if (!string.IsNullOrWhiteSpace(firstName))
-                    buffer.AppendFormat("&first={0}", firstName);
+                    buffer.AppendFormat("&first={0}", Uri.EscapeDataString(firstName));
                 if (!string.IsNullOrWhiteSpace(lastName))
-                    buffer.AppendFormat("&last={0}", lastName);
+                    buffer.AppendFormat("&last={0}", Uri.EscapeDataString(lastName));
                 // Gender is sent as the character whose code is the enum's value, not as a number.
                 if (gender != GenderType.Undefined)
                     buffer.AppendFormat("&gender={0}", (char)gender);
                 if (!string.IsNullOrWhiteSpace(cellNumber))
-                    buffer.AppendFormat("&cellnumber={0}", cellNumber);
+                    buffer.AppendFormat("&cellnumber={0}", Uri.EscapeDataString(cellNumber));
 
                 byte[] postBytes = encoding.GetBytes(buffer.ToString());
 
@@ -80,11 +80,11 @@ namespace GallaVia.RenviNix.Connection
                 request.ContentType = "application/x-www-form-urlencoded";
                 request.ContentLength = postBytes.Length;
 
-                var requestStream = request.GetRequestStream();
-                requestStream.Write(postBytes, 0, postBytes.Length);
-                var result = Read(request.GetResponse().GetResponseStream());
-
-                request.GetResponse().Close();
+                using (var requestStream = request.GetRequestStream())
+                    requestStream.Write(postBytes, 0, postBytes.Length);
+                Contact result;
+                using (var response = request.GetResponse())
+                    result = Read(response.GetResponseStream());
 
                 // The reply carries only ids, so name and e-mail are filled in from the arguments.
                 // Both are empty strings when they were not given.
@@ -105,7 +105,7 @@ namespace GallaVia.RenviNix.Connection
 
             var error = (from element in xml.Elements("user") select element.Element("error")).First();
             if (error != null)
-                throw new Exception(error.ToString());
+                throw new Exception(error.Value);
 
             // contact_id and person_id must both be present, or .Value throws. A missing or
             // non-numeric value becomes 0 through ToULong.

@@ -27,7 +27,7 @@ namespace GallaVia.RenviNix.Connection
         public static Message Add(Security security, string fileName, FileType fileType, ulong idPersonTo)
         {
             if (security == null || string.IsNullOrWhiteSpace(fileName) || idPersonTo == 0)
-                throw new ArgumentNullException("Os parâmetros não devem ser nulos ou vazios.");
+                throw new ArgumentException("Os parâmetros não devem ser nulos ou vazios.");
 
             var webRequest = WebRequest.Create(Url) as HttpWebRequest;
             try
@@ -53,7 +53,8 @@ namespace GallaVia.RenviNix.Connection
                 stream.Write(headerBytes, 0, headerBytes.Length);
                 var fileBytes = System.IO.File.ReadAllBytes(fileName);
                 stream.Write(fileBytes, 0, fileBytes.Length);
-                stream.Write(bFirstBoundary, 0, bFirstBoundary.Length);
+                var bLastBoundary = encoding.GetBytes("\r\n--" + boundary + "--\r\n");
+                stream.Write(bLastBoundary, 0, bLastBoundary.Length);
 
                 webRequest.Method = "POST";
                 webRequest.ServicePoint.Expect100Continue = false;
@@ -65,10 +66,8 @@ namespace GallaVia.RenviNix.Connection
                 stream.WriteTo(reqStream);
                 reqStream.Close();
 
-                var result = Read(webRequest.GetResponse().GetResponseStream(), security.PersonId, idPersonTo);
-                webRequest.GetResponse().Close();
-
-                return result;
+                using (var response = webRequest.GetResponse())
+                    return Read(response.GetResponseStream(), security.PersonId, idPersonTo);
             }
             catch (Exception ex)
             {

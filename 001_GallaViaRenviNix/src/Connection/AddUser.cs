@@ -55,13 +55,14 @@ namespace GallaVia.RenviNix.Connection
                 webRequest.ContentType = "application/x-www-form-urlencoded";
                 webRequest.ContentLength = data.Length;
 
-                var stream = webRequest.GetRequestStream();
-                stream.Write(data, 0, data.Length);
+                using (var stream = webRequest.GetRequestStream())
+                    stream.Write(data, 0, data.Length);
 
                 // The reply supplies person id, device id and access code; the rest comes from the
                 // arguments.
-                var user = new User(Read(webRequest.GetResponse().GetResponseStream()));
-                webRequest.GetResponse().Close();
+                User user;
+                using (var response = webRequest.GetResponse())
+                    user = new User(Read(response.GetResponseStream()));
 
                 user.UserName = username;
                 user.Password = password;

@@ -42,13 +42,11 @@ namespace GallaVia.RenviNix.Connection
                 request.ContentType = "application/x-www-form-urlencoded";
                 request.ContentLength = postBytes.Length;
 
-                var requestStream = request.GetRequestStream();
-                requestStream.Write(postBytes, 0, postBytes.Length);
+                using (var requestStream = request.GetRequestStream())
+                    requestStream.Write(postBytes, 0, postBytes.Length);
 
-                var result = Read(request.GetResponse().GetResponseStream());
-                request.GetResponse().Close();
-
-                return result;
+                using (var response = request.GetResponse())
+                    return Read(response.GetResponseStream());
             }
             catch (Exception ex)
             {

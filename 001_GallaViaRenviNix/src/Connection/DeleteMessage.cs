@@ -59,7 +59,7 @@ namespace GallaVia.RenviNix.Connection
         {
             // Ids are unsigned, so the test only rejects zero.
             if (idPersonTo <= 0 || idPersonFrom <= 0 || String.IsNullOrWhiteSpace(chatIds))
-                throw new ArgumentNullException("Os parâmetros não devem ser nulos ou vazios.");
+                throw new ArgumentException("Os parâmetros não devem ser nulos ou vazios.");
 
             var url = new Uri(String.Format(CultureInfo.InvariantCulture, "{0}{1}", HOST, PATH));
             var webRequest = WebRequest.Create(url) as HttpWebRequest;
@@ -78,13 +78,11 @@ namespace GallaVia.RenviNix.Connection
                 webRequest.ContentType = "application/x-www-form-urlencoded";
                 webRequest.ContentLength = data.Length;
 
-                var stream = webRequest.GetRequestStream();
-                stream.Write(data, 0, data.Length);
+                using (var stream = webRequest.GetRequestStream())
+                    stream.Write(data, 0, data.Length);
 
-                var result = Read(webRequest.GetResponse().GetResponseStream());
-                webRequest.GetResponse().Close();
-
-                return result;
+                using (var response = webRequest.GetResponse())
+                    return Read(response.GetResponseStream());
             }
             catch (Exception)
             {
@@ -102,7 +100,7 @@ namespace GallaVia.RenviNix.Connection
         public static Boolean DeleteAll(Model.Security security, UInt64 idPersonTo)
         {
             if (idPersonTo == 0)
-                throw new ArgumentNullException("Os parâmetros não devem ser nulos ou vazios.");
+                throw new ArgumentException("Os parâmetros não devem ser nulos ou vazios.");
 
             var url = new Uri(String.Format(CultureInfo.InvariantCulture, "{0}{1}", HOST, PATH_ALL));
             var webRequest = WebRequest.Create(url) as HttpWebRequest;
@@ -120,10 +118,11 @@ namespace GallaVia.RenviNix.Connection
                 webRequest.ContentType = "application/x-www-form-urlencoded";
                 webRequest.ContentLength = data.Length;
 
-                var stream = webRequest.GetRequestStream();
-                stream.Write(data, 0, data.Length);
+                using (var stream = webRequest.GetRequestStream())
+                    stream.Write(data, 0, data.Length);
 
-                return Read(webRequest.GetResponse().GetResponseStream());
+                using (var response = webRequest.GetResponse())
+                    return Read(response.GetResponseStream());
             }
             catch (Exception exception)
             {
@@ -131,9 +130,6 @@ namespace GallaVia.RenviNix.Connection
             }
             finally
             {
-                // Runs even when the request failed, when it may raise again and replace the
-                // original exception.
-                webRequest.GetResponse().GetResponseStream().Close();
                 webRequest = null;
             }
         }
@@ -150,7 +146,7 @@ namespace GallaVia.RenviNix.Connection
                 select xml.Element("error");
 
             if (error.First() != null)
-                throw new Exception(error.First().ToString());
+                throw new Exception(error.First().Value);
 
             return true;
         }

@@ -33,7 +33,7 @@ namespace GallaVia.RenviNix.Connection
         {
             // Zero counts as missing for the contact's person id; id 0 simply omits contact_id.
             if (person_id == 0)
-                throw new ArgumentNullException("Os parâmetros não devem ser nulos ou vazios.");
+                throw new ArgumentException("Os parâmetros não devem ser nulos ou vazios.");
 
             var webRequest = WebRequest.Create(Url) as HttpWebRequest;
             try
@@ -69,13 +69,11 @@ namespace GallaVia.RenviNix.Connection
                 webRequest.ContentType = "application/x-www-form-urlencoded";
                 webRequest.ContentLength = data.Length;
 
-                var stream = webRequest.GetRequestStream();
-                stream.Write(data, 0, data.Length);
+                using (var stream = webRequest.GetRequestStream())
+                    stream.Write(data, 0, data.Length);
 
-                var result = Read(webRequest.GetResponse().GetResponseStream());
-                webRequest.GetResponse().Close();
-
-                return result;
+                using (var response = webRequest.GetResponse())
+                    return Read(response.GetResponseStream());
             }
             catch (Exception exception)
             {
@@ -99,7 +97,7 @@ namespace GallaVia.RenviNix.Connection
                 select xml.Element("error");
 
             if (error.First() != null)
-                throw new Exception(error.First().ToString());
+                throw new Exception(error.First().Value);
 
             return true;
         }

@@ -26,8 +26,7 @@ namespace GallaVia.RenviNix.Connection
         }
 
         /// <summary>
-        /// Name and cell number are written onto the user even when null, so a caller that omits
-        /// them clears those fields locally although they were not sent.
+        /// Name and cell number are sent and written onto the user only when given.
         /// </summary>
         public static void Edit(Model.User user, String fileName = null, String name = null, String cellNumber = null)
         {
@@ -86,10 +85,9 @@ namespace GallaVia.RenviNix.Connection
                         fs.Read(file_bytes, 0, file_bytes.Length);
                         stream.Write(file_bytes, 0, file_bytes.Length);
                     }
-                    // This closes the file part with a plain boundary line, not the closing form
-                    // with trailing dashes.
-                    stream.Write(bFirstBoundary, 0, bFirstBoundary.Length);
                 }
+                var bLastBoundary = encoding.GetBytes("\r\n--" + boundary + "--\r\n");
+                stream.Write(bLastBoundary, 0, bLastBoundary.Length);
 
                 webRequest.Method = "POST";
                 webRequest.ServicePoint.Expect100Continue = false;
@@ -110,11 +108,14 @@ namespace GallaVia.RenviNix.Connection
                 reqStream.Write(tempBuffer, 0, tempBuffer.Length);
                 reqStream.Close();
 
-                var serverResponse = Read(webRequest.GetResponse().GetResponseStream());
-                webRequest.GetResponse().GetResponseStream().Close();
+                String serverResponse;
+                using (var response = webRequest.GetResponse())
+                    serverResponse = Read(response.GetResponseStream());
 
-                user.Name = name;
-                user.CellNumber = cellNumber; 
+                if (!String.IsNullOrWhiteSpace(name))
+                    user.Name = name;
+                if (!String.IsNullOrWhiteSpace(cellNumber))
+                    user.CellNumber = cellNumber;
                 
                 // The reply carries the thumbnail URL; an empty one leaves the current image URL
                 // in place.

@@ -32,8 +32,8 @@ namespace GallaVia.RenviNix.Connection
 				// getting the response and not to the read loop.
 				httpWebRequest.Timeout = 1000000;
 
-				var httpWebResponse = httpWebRequest.GetResponse().GetResponseStream();
-
+				using (var response = httpWebRequest.GetResponse())
+				using (var httpWebResponse = response.GetResponseStream())
 				// cria o arquivo de destino
 				using (Stream destinationStream = File.Open(destinationPath, FileMode.Create))
 				{
@@ -50,10 +50,6 @@ namespace GallaVia.RenviNix.Connection
 						readCount = httpWebResponse.Read(buffer, 0, bufferSize);
 					}
 				}
-
-				httpWebResponse.Close();
-
-				httpWebRequest.GetResponse().Close();
 			}
 			catch (Exception exception)
 			{

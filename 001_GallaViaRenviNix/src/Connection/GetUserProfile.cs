@@ -40,11 +40,12 @@ namespace GallaVia.RenviNix.Connection
                 request.ContentType = "application/x-www-form-urlencoded";
                 request.ContentLength = postBytes.Length;
 
-                var requestStream = request.GetRequestStream();
-                requestStream.Write(postBytes, 0, postBytes.Length);
+                using (var requestStream = request.GetRequestStream())
+                    requestStream.Write(postBytes, 0, postBytes.Length);
 
-                var profile = Read(request.GetResponse().GetResponseStream());
-                request.GetResponse().Close();
+                Person profile;
+                using (var response = request.GetResponse())
+                    profile = Read(response.GetResponseStream());
 
                 user.Name = profile.Name;
                 user.Email = profile.Email;

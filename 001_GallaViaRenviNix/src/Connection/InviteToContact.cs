@@ -36,8 +36,8 @@ namespace GallaVia.RenviNix.Connection
                 var buffer = new StringBuilder();
 
                 buffer.Append(security.ToHttpParameter());
-                buffer.AppendFormat("&to={0}", emailTo);
-                buffer.AppendFormat("&msg={0}", message);
+                buffer.AppendFormat("&to={0}", Uri.EscapeDataString(emailTo));
+                buffer.AppendFormat("&msg={0}", Uri.EscapeDataString(message));
                 buffer.AppendFormat("&language_code={0}", languageCode);
 
                 byte[] postBytes = encoding.GetBytes(buffer.ToString());
@@ -48,13 +48,11 @@ namespace GallaVia.RenviNix.Connection
                 request.ContentType = "application/x-www-form-urlencoded";
                 request.ContentLength = postBytes.Length;
 
-                var requestStream = request.GetRequestStream();
-                requestStream.Write(postBytes, 0, postBytes.Length);
+                using (var requestStream = request.GetRequestStream())
+                    requestStream.Write(postBytes, 0, postBytes.Length);
 
-                var result = Read(request.GetResponse().GetResponseStream());
-                request.GetResponse().Close();
-
-                return result;
+                using (var response = request.GetResponse())
+                    return Read(response.GetResponseStream());
             }
             catch (Exception ex)
             {

@@ -110,17 +110,12 @@ namespace GallaVia.RenviNix.Connection
 				httpWebRequest.ContentLength = bytes.Length;
 
 				// HttpWebRequest requisita o Stream
-				var stream = httpWebRequest.GetRequestStream();
-				stream.Write(bytes, 0, bytes.Length);
+				using (var stream = httpWebRequest.GetRequestStream())
+					stream.Write(bytes, 0, bytes.Length);
 
 				// HttpWebRequest recupera o stream
-				var result = Read(httpWebRequest.GetResponse().GetResponseStream());
-
-				// GetResponse returns the same response object again, so this closes the one
-				// already read.
-				httpWebRequest.GetResponse().Close();
-
-				return result;
+				using (var response = httpWebRequest.GetResponse())
+					return Read(response.GetResponseStream());
 			}
 			catch (Exception exception)
 			{

@@ -33,7 +33,7 @@ namespace GallaVia.RenviNix.Connection
         {
             // A personTo of 0 is rejected. Security is not checked here.
             if (personTo == 0)
-                throw new ArgumentNullException("Os parâmetros não devem ser nulos ou vazios.");
+                throw new ArgumentException("Os parâmetros não devem ser nulos ou vazios.");
 
             var request = WebRequest.Create(Url) as HttpWebRequest;
             try
@@ -56,13 +56,11 @@ namespace GallaVia.RenviNix.Connection
                 request.ContentType = "application/x-www-form-urlencoded";
                 request.ContentLength = postBytes.Length;
 
-                var requestStream = request.GetRequestStream();
-                requestStream.Write(postBytes, 0, postBytes.Length);
+                using (var requestStream = request.GetRequestStream())
+                    requestStream.Write(postBytes, 0, postBytes.Length);
 
-                var result = Read(request.GetResponse().GetResponseStream());
-                request.GetResponse().Close();
-
-                return result;
+                using (var response = request.GetResponse())
+                    return Read(response.GetResponseStream());
             }
             catch (Exception ex)
             {

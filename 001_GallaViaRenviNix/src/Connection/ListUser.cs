@@ -25,7 +25,7 @@ namespace GallaVia.RenviNix.Connection
         }
 
         /// <summary>
-        /// Security must come from Logon.Authenticate; username is sent as given, even when empty.
+        /// Security must come from Logon.Authenticate; username is sent escaped, even when empty.
         /// </summary>
         public static IEnumerable<User> List(Security security, string username)
         {
@@ -40,7 +40,7 @@ namespace GallaVia.RenviNix.Connection
 
                 buffer.Append(security.ToHttpParameter());
                 // The field is named "username" here, while SearchUser sends "search".
-                buffer.AppendFormat("&username={0}", username);
+                buffer.AppendFormat("&username={0}", Uri.EscapeDataString(username));
 
                 byte[] postBytes = encoding.GetBytes(buffer.ToString());
 
@@ -51,14 +51,12 @@ namespace GallaVia.RenviNix.Connection
                 request.ContentType = "application/x-www-form-urlencoded";
                 request.ContentLength = postBytes.Length;
 
-                var requestStream = request.GetRequestStream();
-                requestStream.Write(postBytes, 0, postBytes.Length);
+                using (var requestStream = request.GetRequestStream())
+                    requestStream.Write(postBytes, 0, postBytes.Length);
 
                 // The document is loaded completely before the response is closed.
-                var result = Read(request.GetResponse().GetResponseStream());
-                request.GetResponse().Close();
-
-                return result;
+                using (var response = request.GetResponse())
+                    return Read(response.GetResponseStream());
             }
             catch (Exception ex)
             {
@@ -74,7 +72,7 @@ namespace GallaVia.RenviNix.Connection
             // A root element other than "user" makes First throw InvalidOperationException.
             var error = (from element in xml.Elements("user") select element.Element("error")).First();
             if (error != null)
-                throw new Exception(error.ToString());
+                throw new Exception(error.Value);
 
             // Unlike SearchUser, empty person entries are not filtered out. A missing username
             // becomes an empty string, but a missing person_id still throws when the result is

@@ -39,7 +39,7 @@ namespace GallaVia.RenviNix.Connection
                 var encoding = new UTF8Encoding();
                 // This request starts the body itself, so there is no leading "&", unlike the
                 // calls that prepend security parameters.
-                var postData = string.Format("username={0}&password={1}&device_uid={2}", username, password, deviceUid);
+                var postData = string.Format("username={0}&password={1}&device_uid={2}", Uri.EscapeDataString(username), Uri.EscapeDataString(password), deviceUid);
                 byte[] postBytes = encoding.GetBytes(postData);
 
                 request.Method = "POST";
@@ -48,13 +48,11 @@ namespace GallaVia.RenviNix.Connection
                 request.ContentType = "application/x-www-form-urlencoded";
                 request.ContentLength = postBytes.Length;
 
-                var requestStream = request.GetRequestStream();
-                requestStream.Write(postBytes, 0, postBytes.Length);
+                using (var requestStream = request.GetRequestStream())
+                    requestStream.Write(postBytes, 0, postBytes.Length);
 
-                var result = Read(request.GetResponse().GetResponseStream());
-                request.GetResponse().Close();
-
-                return result;
+                using (var response = request.GetResponse())
+                    return Read(response.GetResponseStream());
             }
             catch (System.Net.WebException)
             {

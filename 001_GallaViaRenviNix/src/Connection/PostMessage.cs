@@ -57,7 +57,7 @@ namespace GallaVia.RenviNix.Connection
 			// Undefined is rejected because com_type must name a real channel. The length of 255
 			// is not checked here.
 			if (idPersonTo <= 0 || string.IsNullOrWhiteSpace(message) || contactType == ContactType.Undefined)
-				throw new ArgumentNullException("Os parâmetros não devem ser nulos ou vazios.");
+				throw new ArgumentException("Os parâmetros não devem ser nulos ou vazios.");
 
 			HttpWebRequest httpWebRequest = WebRequest.Create(Url) as HttpWebRequest;
 
@@ -91,13 +91,13 @@ namespace GallaVia.RenviNix.Connection
 				httpWebRequest.ContentLength = bytes.Length;
 
 				// HttpWebRequest requisita o Stream
-				var stream = httpWebRequest.GetRequestStream();
-				stream.Write(bytes, 0, bytes.Length);
+				using (var stream = httpWebRequest.GetRequestStream())
+					stream.Write(bytes, 0, bytes.Length);
 
 				// HttpWebRequest recupera o stream
-				var result = Read(httpWebRequest.GetResponse().GetResponseStream());
-
-				httpWebRequest.GetResponse().Close();
+				Message result;
+				using (var response = httpWebRequest.GetResponse())
+					result = Read(response.GetResponseStream());
 
 				// The reply only carries the id and send time, so the rest of the Message is
 				// filled from the call's own arguments.
@@ -132,7 +132,7 @@ namespace GallaVia.RenviNix.Connection
 			var errorElement = xDocument.Elements("user").Select(xml => xml.Element("error")).First();
 			if (errorElement != null)
 			{
-				string erroDescription = errorElement.ToString();
+				string erroDescription = errorElement.Value;
 				// A refusal by the recipient maps to its own exception type so callers can tell it
 				// from other errors.
 				if (erroDescription.ToLower().Contains("the recipient does not accept msgs from the sender"))
@@ -140,7 +140,7 @@ namespace GallaVia.RenviNix.Connection
 					throw new PostMessageException();
 				}
 
-				throw new Exception(errorElement.ToString());
+				throw new Exception(errorElement.Value);
 			}
 
 			// tratando o retorno, no caso verifica chat_id

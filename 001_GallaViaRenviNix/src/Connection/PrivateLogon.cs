@@ -73,15 +73,12 @@ namespace GallaVia.RenviNix.Connection
 				httpWebRequest.ContentLength = bytes.Length;
 
 				// HttpWebRequest requisita o Stream
-				var stream = httpWebRequest.GetRequestStream();
-				stream.Write(bytes, 0, bytes.Length);
+				using (var stream = httpWebRequest.GetRequestStream())
+					stream.Write(bytes, 0, bytes.Length);
 
 				// HttpWebRequest recupera o stream
-				var result = Read(httpWebRequest.GetResponse().GetResponseStream());
-
-				httpWebRequest.GetResponse().Close();
-
-				return result;
+				using (var response = httpWebRequest.GetResponse())
+					return Read(response.GetResponseStream());
 			}
 			catch (Exception)
 			{
@@ -106,7 +103,7 @@ namespace GallaVia.RenviNix.Connection
 			var errorElement = xDocument.Elements("user").Select(xml => xml.Element("error")).First();
 			if (errorElement != null)
 			{
-				string errorDescription = errorElement.ToString();
+				string errorDescription = errorElement.Value;
 				// A "bad password" error, in any case, means a password already exists and this
 				// one was wrong; it returns false instead of throwing so the host can ask again.
 				if (errorDescription.ToLower().Contains("bad password"))

@@ -42,13 +42,11 @@ namespace GallaVia.RenviNix.Connection
                 webRequest.ContentType = "application/x-www-form-urlencoded";
                 webRequest.ContentLength = data.Length;
 
-                var stream = webRequest.GetRequestStream();
-                stream.Write(data, 0, data.Length);
+                using (var stream = webRequest.GetRequestStream())
+                    stream.Write(data, 0, data.Length);
 
-                var result = Read(webRequest.GetResponse().GetResponseStream());
-                webRequest.GetResponse().Close();
-
-                return result;
+                using (var response = webRequest.GetResponse())
+                    return Read(response.GetResponseStream());
             }
             catch (WebException)
             {

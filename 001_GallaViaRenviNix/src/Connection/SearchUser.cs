@@ -36,7 +36,7 @@ namespace GallaVia.RenviNix.Connection
         /// </summary>
         public static IEnumerable<User> Search(Security security, string username)
         {
-            // Only security is checked; a null or empty username is still posted as "search=".
+            // Only security is checked; an empty username is still posted as "search=".
             if (security == null)
                 throw new ArgumentNullException("Os parâmetros não devem ser nulos ou vazios.");
 
@@ -49,7 +49,7 @@ namespace GallaVia.RenviNix.Connection
                 // The security parameters open the body, so every later field is appended with a
                 // leading "&".
                 buffer.Append(security.ToHttpParameter());
-                buffer.AppendFormat("&search={0}", username);
+                buffer.AppendFormat("&search={0}", Uri.EscapeDataString(username));
 
                 byte[] postBytes = encoding.GetBytes(buffer.ToString());
 
@@ -63,15 +63,13 @@ namespace GallaVia.RenviNix.Connection
                 // ContentLength counts UTF-8 bytes, not characters. For example, "ã" adds 2 to it.
                 request.ContentLength = postBytes.Length;
 
-                var requestStream = request.GetRequestStream();
-                requestStream.Write(postBytes, 0, postBytes.Length);
+                using (var requestStream = request.GetRequestStream())
+                    requestStream.Write(postBytes, 0, postBytes.Length);
 
                 // The XML is parsed in full here, so the query Read returns does not depend on the
                 // response stream staying open.
-                var result = Read(request.GetResponse().GetResponseStream());
-                request.GetResponse().Close();
-
-                return result;
+                using (var response = request.GetResponse())
+                    return Read(response.GetResponseStream());
             }
             catch (Exception ex)
             {
@@ -88,7 +86,7 @@ namespace GallaVia.RenviNix.Connection
             // InvalidOperationException.
             var error = (from element in xml.Elements("user") select element.Element("error")).First();
             if (error != null)
-                throw new Exception(error.ToString());
+                throw new Exception(error.Value);
 
             // This is a deferred query over the loaded document. Person entries with no child
             // elements are skipped. Those that remain must have person_id, username, name and

@@ -103,7 +103,7 @@ namespace GallaVia.RenviNix.Connection
 		{
 			// ulong cannot be negative, so these checks only reject zero.
 			if (idPersonTo <= 0 || idPersonFrom <= 0 || string.IsNullOrWhiteSpace(chatIds))
-				throw new ArgumentNullException("Os parâmetros não devem ser nulos ou vazios.");
+				throw new ArgumentException("Os parâmetros não devem ser nulos ou vazios.");
 
 			HttpWebRequest httpWebRequest = WebRequest.Create(Url) as HttpWebRequest;
 
@@ -131,15 +131,12 @@ namespace GallaVia.RenviNix.Connection
 				httpWebRequest.ContentLength = bytes.Length;
 
 				// HttpWebRequest requisita o Stream
-				var stream = httpWebRequest.GetRequestStream();
-				stream.Write(bytes, 0, bytes.Length);
+				using (var stream = httpWebRequest.GetRequestStream())
+					stream.Write(bytes, 0, bytes.Length);
 
 				// HttpWebRequest recupera o stream
-				var result = Read(httpWebRequest.GetResponse().GetResponseStream());
-
-				httpWebRequest.GetResponse().Close();
-
-				return result;
+				using (var response = httpWebRequest.GetResponse())
+					return Read(response.GetResponseStream());
 			}
 			catch (Exception exception)
 			{
@@ -162,9 +159,8 @@ namespace GallaVia.RenviNix.Connection
 
 			// Checando se houve algum erro
 			var errorElement = xDocument.Elements("user").Select(xml => xml.Element("error")).First();
-			// The error text is the element's XML, tags included.
 			if (errorElement != null)
-				throw new Exception(errorElement.ToString());
+				throw new Exception(errorElement.Value);
 
 			return true;
 		}

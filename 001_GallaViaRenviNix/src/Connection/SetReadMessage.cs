@@ -31,7 +31,7 @@ namespace GallaVia.RenviNix.Connection
         public static Boolean SetRead(Model.Security security, UInt64 idPersonTo)
         {
             if (idPersonTo == 0)
-                throw new ArgumentNullException("Os parâmetros não devem ser nulos ou vazios.");
+                throw new ArgumentException("Os parâmetros não devem ser nulos ou vazios.");
 
             var webRequest = WebRequest.Create(Url) as HttpWebRequest;
 
@@ -51,13 +51,11 @@ namespace GallaVia.RenviNix.Connection
                 webRequest.ContentType = "application/x-www-form-urlencoded";
                 webRequest.ContentLength = data.Length;
 
-                var stream = webRequest.GetRequestStream();
-                stream.Write(data, 0, data.Length);
+                using (var stream = webRequest.GetRequestStream())
+                    stream.Write(data, 0, data.Length);
 
-                var result = Read(webRequest.GetResponse().GetResponseStream());
-                webRequest.GetResponse().Close();
-
-                return result;
+                using (var response = webRequest.GetResponse())
+                    return Read(response.GetResponseStream());
             }
             catch (Exception exception)
             {
@@ -81,7 +79,7 @@ namespace GallaVia.RenviNix.Connection
                 select xml.Element("error");
 
             if (error.First() != null)
-                throw new Exception(error.First().ToString());
+                throw new Exception(error.First().Value);
 
             return true;
         }

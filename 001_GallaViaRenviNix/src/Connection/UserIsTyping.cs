@@ -61,7 +61,7 @@ namespace GallaVia.RenviNix.Connection
 			// idPersonTo is unsigned, so "<= 0" only catches zero. security is not checked and a
 			// null one fails at ToHttpParameter.
 			if (idPersonTo <= 0 || lastChatId == 0)
-				throw new ArgumentNullException("Os parâmetros não devem ser nulos ou vazios.");
+				throw new ArgumentException("Os parâmetros não devem ser nulos ou vazios.");
 
 			HttpWebRequest httpWebRequest = WebRequest.Create(Url) as HttpWebRequest;
 
@@ -98,15 +98,12 @@ namespace GallaVia.RenviNix.Connection
 				httpWebRequest.ContentLength = bytes.Length;
 
 				// HttpWebRequest requisita o Stream
-				var stream = httpWebRequest.GetRequestStream();
-				stream.Write(bytes, 0, bytes.Length);
+				using (var stream = httpWebRequest.GetRequestStream())
+					stream.Write(bytes, 0, bytes.Length);
 
 				// HttpWebRequest recupera o stream
-				var result = Read(httpWebRequest.GetResponse().GetResponseStream());
-
-				httpWebRequest.GetResponse().Close();
-
-				return result;
+				using (var response = httpWebRequest.GetResponse())
+					return Read(response.GetResponseStream());
 			}
 			catch (Exception exception)
 			{
@@ -129,9 +126,9 @@ namespace GallaVia.RenviNix.Connection
 
 			// Checando se houve algum erro
 			var errorElement = xDocument.Elements("user").Select(xml => xml.Element("error")).First();
-			// Any error element throws with its whole XML as the message, tags included.
+			// Any error element throws with its text as the message.
 			if (errorElement != null)
-				throw new Exception(errorElement.ToString());
+				throw new Exception(errorElement.Value);
 
 			// Never returns false; failure always surfaces as an exception.
 			return true;
