@@ -74,9 +74,9 @@ namespace ZenleRa
         /// <summary>
         /// Propietario del mensaje
         /// </summary>
-        public Int16 IdPersonFrom
+        public UInt64 IdPersonFrom
         {
-            get { return (Int16)this.GetValue(BallonTalk.IdPersonFromProperty); }
+            get { return (UInt64)this.GetValue(BallonTalk.IdPersonFromProperty); }
             set { this.SetValue(BallonTalk.IdPersonFromProperty, value); }
         }
         /// <summary>

@@ -34,7 +34,7 @@ namespace ZenleRa
 
         private void DependencyPropertyChanged(System.Windows.DependencyPropertyChangedEventArgs e)
         {
-            if (e.Property.Name.Equals("Recent"))
+            if (e.Property.Name.Equals("Recent") && this.Recent != null)
             {
                 this.textBlockName.Text = this.Recent.Name;
                 this.textBlockSentDate.Text = this.Recent.SentDateLastMessage.ToShortDateString();

@@ -62,15 +62,14 @@ namespace ZenleRa
             this.active = true;
 
             contacts = new ObservableCollection<Contact>();
+            this.lastSearch = DateTime.MinValue;
+            this.lastSearchDeleted = DateTime.MinValue;
+            this.lastSearchPrivate = DateTime.MinValue;
             CreateBackgroundWorker();
         }
 
         private void CreateBackgroundWorker()
         {
-            this.lastSearch = DateTime.MinValue;
-            this.lastSearchDeleted = DateTime.MinValue;
-            this.lastSearchPrivate = DateTime.MinValue;
-
             worker = new BackgroundWorker();
             worker.WorkerSupportsCancellation = true;
 

@@ -76,9 +76,9 @@ namespace ZenleRa
         {
             set
             {
-                // The previous manager is deactivated before it is replaced. Its CollectionChanged
-                // handler stays attached, so it can still toggle the empty prompt.
-                if (this.manager != null) { this.manager.Deactive(); }
+                // The previous manager is deactivated and its CollectionChanged handler detached
+                // before it is replaced.
+                if (this.manager != null) { this.manager.Deactive(); this.manager.Contacts.CollectionChanged -= managerContacts_CollectionChanged; }
 
                 this.manager = value;
 
@@ -97,13 +97,8 @@ namespace ZenleRa
                     this.manager.Contacts.CollectionChanged += managerContacts_CollectionChanged;
                     this.manager.Active();
 
-                    // Only the non-empty case is set here. An empty list keeps whatever prompt
-                    // state the grids already had until the collection changes.
-                    if (this.manager.Contacts.Count > 0)
-                    {
-                        gridEmpty.Visibility = Visibility.Hidden;
-                        gridHasData.Visibility = Visibility.Visible;
-                    }
+                    // The prompt or the list is shown as the new manager's contacts stand now.
+                    managerContacts_CollectionChanged(this, null);
                 }
             }
         }
@@ -238,9 +233,8 @@ namespace ZenleRa
 				// The dialog defaults to No, so closing it or pressing Escape never deletes.
 				if (result == MessageBoxResult.Yes)
 				{
-					// Failures after the user confirms are swallowed here, so the outer warning
-					// only covers the dialog itself. When the server call throws, the contact
-					// stays in the list with no message.
+					// When the server call throws after the user confirms, the contact stays in
+					// the list and the delete warning shows.
 					try
 					{
 						Contact contact = listViewContatos.SelectedItem as Contact;
@@ -253,7 +247,7 @@ namespace ZenleRa
 						this.session.RecentsManager.Recents.Remove(contact.PersonId);
 						this.session.ContactMessages.Remove(contact.PersonId);
 					}
-					catch { }
+					catch { MessageBox.Show(ErrorMessages.contacts_Delete, "Ooops", MessageBoxButton.OK, MessageBoxImage.Warning); }
 				}
 
             }

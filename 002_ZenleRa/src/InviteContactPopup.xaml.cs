@@ -33,6 +33,7 @@ namespace ZenleRa
                 string[] emailsToSend = textBoxEmail.Text.Split(';');
                 foreach (string email in emailsToSend)
                 {
+                    if (string.IsNullOrWhiteSpace(email)) continue;
                     if (destinations.Length > 0) destinations.Append(";");
                     var destination = new MailAddress(email.Trim());
                     destinations.Append(destination.Address);

@@ -181,9 +181,11 @@ namespace ZenleRa
                 if (manager != null)
                 {
                     manager.Deactive();                    
+                    manager.CollectionChanged -= new MessageCollectionChange(manager_CollectionChanged);
                 }
 
                 manager = value;                
+                readMessages = false;
                 // The Edit button starts hidden for every new manager and only appears below if
                 // the conversation has messages.
                 buttonEdit.Visibility = Visibility.Collapsed ;
@@ -203,8 +205,9 @@ namespace ZenleRa
                     }
 
                     listViewMessages.ItemsSource = manager.Messages;                    
-                    // The handler is attached each time a manager is assigned. It is what
-                    // refreshes and scrolls the list when the manager reports changes.
+                    // The handler is attached each time a manager is assigned and detached when it
+                    // is replaced. It is what refreshes and scrolls the list when the manager
+                    // reports changes.
                     manager.CollectionChanged += new MessageCollectionChange(manager_CollectionChanged);
 
                     manager.Active();
@@ -261,6 +264,7 @@ namespace ZenleRa
 
                     if (!readMessages)
                     {                                    
+                        readMessages = true;
                         if (OnUserReadMessagesFrom != null)
                             OnUserReadMessagesFrom(manager.PersonId);
                     }           

@@ -62,8 +62,8 @@ namespace ZenleRa
                 }
 
                 var result = false;
-                // Any failure while creating the password becomes InvalidOperationException, which
-                // the caller shows as the create-password message.
+                // Any failure while creating the password, or a refusal, becomes
+                // InvalidOperationException, which the caller shows as the create-password message.
                 try
                 {
                     result = Connection.CreatePrivatePassword.Create(SystemSession.Instance.User.SecurityData, passwordBoxSenha.Password, textBoxQuestion.Text, textBoxAnswer.Text);
@@ -72,6 +72,8 @@ namespace ZenleRa
                 {
                     throw new InvalidOperationException();
                 }
+                if (!result)
+                    throw new InvalidOperationException();
 
             }
             else

@@ -25,7 +25,7 @@ namespace ZenleRa
 
             try
             {
-                configurationPath = String.Format("GallaVia.bin", AppDomain.CurrentDomain.BaseDirectory);
+                configurationPath = String.Format(SystemSession.CONFIGURATION_FILE_NAME, AppDomain.CurrentDomain.BaseDirectory);
                 using (Stream s = File.Open(configurationPath, FileMode.Open))
                 {
                     s.Position = 0;
@@ -45,8 +45,9 @@ namespace ZenleRa
             {
                 deviceUid = Guid.NewGuid().ToString();
             }
-            catch (IOException)
+            catch (Exception ex) when (ex is IOException || ex is SerializationException)
             {
+                deviceUid = Guid.NewGuid().ToString();
                 MessageBox.Show(ZenleRa.Globalization.ErrorMessages.login_ReadConfig, "Ooops", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
         }
@@ -105,7 +106,8 @@ namespace ZenleRa
 
         private void textBoxUsuario_GotFocus(object sender, RoutedEventArgs e)
         {
-            this.textBoxUsuario.Text = String.Empty;
+            if (this.textBoxUsuario.Text == "h@")
+                this.textBoxUsuario.Text = String.Empty;
         }
 
         private void textBoxUsuario_LostFocus(object sender, RoutedEventArgs e)

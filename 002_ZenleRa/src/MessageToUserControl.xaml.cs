@@ -155,14 +155,14 @@ namespace ZenleRa
                 }
                 else
                 {
-                    // As written, a contact whose social user name contains the text matches even
-                    // without a name match or an XMPP entry, and even if it is the signed-in user.
+                    // A contact matches by its name or a social user name, when it is not the
+                    // signed-in user and has an XMPP entry.
                     if (SystemSession.Instance.ContactsManager != null)
                         filtrados = SystemSession.Instance.ContactsManager.Contacts
-                            .Where(c => (c.Name.ToLower().Contains(text) &&
+                            .Where(c => (c.Name.ToLower().Contains(text) ||
+                                         c.SocialContacts.Count(s => s.UserName.Contains(text)) > 0) &&
                                          c.PersonId != SystemSession.Instance.User.SecurityData.PersonId &&
-                                         c.SocialContacts.Count(s => s.ComType.Equals(ContactType.XMPP)) > 0) ||
-                                         c.SocialContacts.Count(s => s.UserName.Contains(text)) > 0);
+                                         c.SocialContacts.Count(s => s.ComType.Equals(ContactType.XMPP)) > 0);
                     else
                         filtrados = new List<Contact>();
                 }
@@ -183,8 +183,9 @@ namespace ZenleRa
             }
             catch
             {
-                // Any failure, such as the search call throwing or no signed-in user, shows "No
-                // hay resultados" without closing the list.
+                // Any failure, such as the search call throwing or no signed-in user, closes the
+                // list and shows "No hay resultados".
+                this.listViewSearchedContacts.Visibility = System.Windows.Visibility.Hidden;
                 this.labelNoResults.Visibility = System.Windows.Visibility.Visible;
             }
         }

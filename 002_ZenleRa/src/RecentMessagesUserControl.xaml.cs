@@ -73,6 +73,7 @@ namespace ZenleRa
 				if (this.manager != null)
 				{
 					this.manager.Deactive();
+					this.manager.Recents.Recents.CollectionChanged -= managerRecents_CollectionChanged;
 				}
 
 				this.manager = value;
@@ -88,19 +89,13 @@ namespace ZenleRa
 					this.EditMode = false;
 
 					this.listViewRecents.ItemsSource = this.manager.Recents.Recents;
-					// Only the empty-to-filled switch is done here; the handler keeps the two
-					// grids in step with later adds and removes.
+					// The handler keeps the two grids in step with later adds and removes.
 					this.manager.Recents.Recents.CollectionChanged += managerRecents_CollectionChanged;
 					this.manager.Active();
-
-					// With no recents, the grids are left as they were, which starts as the empty
-					// view.
-					if (this.manager.Recents.Recents.Count > 0)
-					{
-						this.gridEmpty.Visibility = Visibility.Collapsed;
-						this.gridHasData.Visibility = Visibility.Visible;
-					}
 				}
+
+				// No manager or no recents shows the empty view.
+				managerRecents_CollectionChanged(this, null);
 			}
 		}
 
@@ -108,7 +103,7 @@ namespace ZenleRa
 		{
 			try
 			{
-				if (this.manager.Recents.Recents.Count == 0)
+				if (this.manager == null || this.manager.Recents.Recents.Count == 0)
 				{
 					this.gridEmpty.Visibility = Visibility.Visible;
 					this.gridHasData.Visibility = Visibility.Collapsed;
@@ -154,9 +149,10 @@ namespace ZenleRa
 
 					// The conversation's manager is deactivated before its messages are deleted on
 					// the server.
-					if (this.session.ContactMessages.ContainsKey(recent.PersonId))
+					var messagesManagers = this.manager.IsPrivate ? this.session.PrivateContactMessages : this.session.ContactMessages;
+					if (messagesManagers.ContainsKey(recent.PersonId))
 					{
-						this.session.ContactMessages[recent.PersonId].Deactive();
+						messagesManagers[recent.PersonId].Deactive();
 					}
 
 					DeleteMessage.DeleteAll(this.session.User.SecurityData, recent.PersonId);

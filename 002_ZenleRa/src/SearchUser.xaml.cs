@@ -104,6 +104,7 @@ namespace ZenleRa
 
 		private void buttonCancel_Click(object sender, RoutedEventArgs e)
 		{
+			this.dispatcherTimer.Stop();
 			this.Visibility = Visibility.Collapsed;
 			this.listViewUsers.ItemsSource = null;
 			this.listViewUsers.Visibility = Visibility.Collapsed;

@@ -183,14 +183,14 @@ namespace ZenleRa
         }
         /// <summary>
         /// The person id comes from the selected recent item, so nothing is sent when no recent
-        /// item is selected.
+        /// item is selected or while the worker is busy.
         /// </summary>
         private void textBoxMessage_LostFocus(object sender, RoutedEventArgs e)
         {
             userIsTyping = false;
             if (!listViewMessages.NewMessageMode)
             {
-                if (recentMessages.SelectedItem != null)
+                if (recentMessages.SelectedItem != null && !backgroundWorkerUserIsTyping.IsBusy)
                 {
                     ulong readPersonId = recentMessages.SelectedItem.PersonId;
                     backgroundWorkerUserIsTyping.RunWorkerAsync(readPersonId);
@@ -258,9 +258,10 @@ namespace ZenleRa
 
         private void buttonUploadFile_Click(object sender, RoutedEventArgs e)
         {
-            // personId is captured here, so the uploaded file is added to this conversation even
-            // if the user switches to another one during the upload.
+            // personId and the mode are captured here, so the uploaded file is added to this
+            // conversation even if the user switches to another one during the upload.
             ulong personId = listViewMessages.PersonId;
+            bool isPrivate = session.PrivateMode;
 
             if (personId == 0)
             {
@@ -300,8 +301,10 @@ namespace ZenleRa
                         if (ev.Error != null) throw new Exception();
 
                         Message receivedMessage = ev.Result as Message;
-                        MessagesManager messagesManager = session.PrivateMode ? session.PrivateContactMessages[personId] : session.ContactMessages[personId];
-                        messagesManager.AddSentMessage(receivedMessage);
+                        var messagesManagers = isPrivate ? session.PrivateContactMessages : session.ContactMessages;
+                        if (!messagesManagers.ContainsKey(personId))
+                            messagesManagers.Add(personId, new MessagesManager(session.User.SecurityData, personId, isPrivate));
+                        messagesManagers[personId].AddSentMessage(receivedMessage);
                         fileUploadProgress.Visibility = Visibility.Collapsed;
                     }
                     catch (Exception)

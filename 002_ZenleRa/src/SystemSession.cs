@@ -16,10 +16,9 @@ namespace ZenleRa {
     [DataContract]
     public class SystemSession {
         /// <summary>
-        /// Used as the format string for the file path, but it has no placeholder, so the base
-        /// directory is ignored and the file name resolves against the current working directory.
+        /// The format string for the file path; {0} is the application's base directory.
         /// </summary>
-        public const string CONFIGURATION_FILE_NAME = "GallaVia.bin";
+        public const string CONFIGURATION_FILE_NAME = "{0}GallaVia.bin";
         private static SystemSession instance;
         private bool logout;
         private bool privateMode;
@@ -103,8 +102,8 @@ namespace ZenleRa {
                 if(value) {
                     try {
                         // Desativa o Gerenciador de Contatos, comando RecentMessages e Messages.
-                        this.ContactsManager.Deactive();
-                        RecentsManager.Deactive();
+                        if (this.ContactsManager != null) this.ContactsManager.Deactive();
+                        if (RecentsManager != null) RecentsManager.Deactive();
                         foreach(KeyValuePair<ulong, MessagesManager> item in ContactMessages) {
                             item.Value.Deactive();
                         }
@@ -120,8 +119,8 @@ namespace ZenleRa {
         // Indica se o modo privativo está ativado.
         public bool PrivateMode {
             get { return privateMode; }
-            // Turning private mode off keeps the private managers in memory; only Serialize
-            // removes them.
+            // Turning private mode off keeps the private managers in memory; Serialize leaves
+            // them out of the saved file.
             set {
                 privateMode = value;
                 if(value) {
@@ -191,17 +190,19 @@ namespace ZenleRa {
         /// </summary>
         public void Serialize() {
             // Remove o gerenciador privado da serialização;
+            ContactsManager privateContacts = null;
+            RecentMessagesManager privateRecents = null;
             try {
-                ContactsManager manager = contactsManager.DefaultIfEmpty(null).SingleOrDefault(m => m.IsPrivate);
-                if(manager != null) {
-                    contactsManager.Remove(manager);
+                privateContacts = contactsManager.DefaultIfEmpty(null).SingleOrDefault(m => m.IsPrivate);
+                if(privateContacts != null) {
+                    contactsManager.Remove(privateContacts);
                 }
             } catch { }
 
             try {
-                RecentMessagesManager manager = recentsManager.DefaultIfEmpty(null).SingleOrDefault(m => m.IsPrivate);
-                if(manager != null) {
-                    recentsManager.Remove(manager);
+                privateRecents = recentsManager.DefaultIfEmpty(null).SingleOrDefault(m => m.IsPrivate);
+                if(privateRecents != null) {
+                    recentsManager.Remove(privateRecents);
                 }
             } catch { }
 
@@ -217,6 +218,10 @@ namespace ZenleRa {
                 ser.WriteObject(xw, this);
                 xw.Flush();
             }
+
+            // The private managers go back into the session, so a mode still in force keeps them.
+            if(privateContacts != null) contactsManager.Add(privateContacts);
+            if(privateRecents != null) recentsManager.Add(privateRecents);
         }
 
         /// <summary>
@@ -245,10 +250,8 @@ namespace ZenleRa {
         /// Limpa/Para a intância atual do Objeto
         /// </summary>
         public void RemoveInstance() {
-            // Throws if no manager exists for the current mode, in which case the instance is not
-            // cleared.
-            this.ContactsManager.Stop();
-            RecentsManager.Stop();
+            if (this.ContactsManager != null) this.ContactsManager.Stop();
+            if (RecentsManager != null) RecentsManager.Stop();
             foreach(KeyValuePair<ulong, MessagesManager> item in ContactMessages) {
                 item.Value.Stop();
             }

@@ -15,7 +15,7 @@ namespace ZenleRa.Utilitys {
             // Faz a conversão da palavra para o Content Type iso-8859-8 - aceita caracteres especiais.
             byte[] characteresEncoded = System.Text.Encoding.GetEncoding("iso-8859-8").GetBytes(word.ToLower());
             // Converte novamente a palavra com os caracteres adquiridos acima.
-            return System.Text.Encoding.UTF8.GetString(characteresEncoded);
+            return System.Text.Encoding.GetEncoding("iso-8859-8").GetString(characteresEncoded);
         }        
     }
 }
