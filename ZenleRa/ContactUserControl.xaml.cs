@@ -146,8 +146,6 @@ namespace ZenleRa
 
         #region Events
 
-        public delegate void ContactChanged(Contact contact);
-
         public event ContactChanged ContactDetailsChatSelmevia;
 
         private void buttonProfileFacebook_Click(object sender, RoutedEventArgs e)
