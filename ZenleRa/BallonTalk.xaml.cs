@@ -345,10 +345,10 @@ namespace ZenleRa
                 // The path and URL are packed here on the UI thread because DoWork runs on a
                 // worker thread, where reading a dependency property such as FileImage would
                 // throw.
-                var downloadedArguments = new DownloadArguments();
-                downloadedArguments.FileName = sfd.FileName;               
-                downloadedArguments.FileUrl = FileImage;              
-                downloadBw.RunWorkerAsync(downloadedArguments);
+                var downloadArguments = new DownloadArguments();
+                downloadArguments.FileName = sfd.FileName;               
+                downloadArguments.FileUrl = FileImage;              
+                downloadBw.RunWorkerAsync(downloadArguments);
             }
         }
 

@@ -200,9 +200,9 @@ namespace ZenleRa
 
                 if (data.PrivateContacts != null && data.PrivateContacts.Contacts.Count() > 0)
                 {
-                    var lastSearchDateDeleted = data.PrivateContacts.LastSearch;
-                    if (lastSearchDateDeleted != DateTime.MinValue)
-                        this.lastSearchPrivate = lastSearchDateDeleted.AddSeconds(1);
+                    var lastSearchDatePrivate = data.PrivateContacts.LastSearch;
+                    if (lastSearchDatePrivate != DateTime.MinValue)
+                        this.lastSearchPrivate = lastSearchDatePrivate.AddSeconds(1);
 
                     foreach (var item in data.PrivateContacts.Contacts)
                     {

@@ -65,8 +65,8 @@ namespace ZenleRa
                 fileDownloadProgress.Visibility = System.Windows.Visibility.Visible;
                 // The download runs off the UI thread so the window stays responsive while the
                 // overlay covers it.
-                BackgroundWorker downloadThread = new BackgroundWorker();
-                downloadThread.DoWork += new DoWorkEventHandler((object s, DoWorkEventArgs ea) =>
+                BackgroundWorker downloadWorker = new BackgroundWorker();
+                downloadWorker.DoWork += new DoWorkEventHandler((object s, DoWorkEventArgs ea) =>
                 {
                     try
                     {
@@ -80,7 +80,7 @@ namespace ZenleRa
                 });
                 // Runs back on the UI thread, so the controls can be touched here; any worker
                 // exception arrives as ev.Error instead of being thrown.
-                downloadThread.RunWorkerCompleted += new RunWorkerCompletedEventHandler((object s, RunWorkerCompletedEventArgs ev) =>
+                downloadWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler((object s, RunWorkerCompletedEventArgs ev) =>
                 {
                     try
                     {
@@ -102,7 +102,7 @@ namespace ZenleRa
                 DownloadArguments arguments = new DownloadArguments();
                 arguments.FileName = dlg.FileName;
                 arguments.FileUrl = url;
-                downloadThread.RunWorkerAsync(arguments);
+                downloadWorker.RunWorkerAsync(arguments);
             }
         }
 

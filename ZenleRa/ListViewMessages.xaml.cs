@@ -141,7 +141,7 @@ namespace ZenleRa
         {
             set
             {
-                textBoxContactName.Text = value;
+                textBlockContactName.Text = value;
             }                                
         }
 
@@ -327,17 +327,17 @@ namespace ZenleRa
                                 // the current user and then those sent by the contact. A selected
                                 // message from any other sender is neither deleted on the server
                                 // nor removed from the list.
-                                var aux = selectedMessages
+                                var senderMessages = selectedMessages
                                           .Where(m => m.From == SystemSession.Instance.User.SecurityData.PersonId);
 
-                                if (aux != null && aux.Count() > 0)
+                                if (senderMessages != null && senderMessages.Count() > 0)
                                 {
-                                    DeleteMessage.Delete(SystemSession.Instance.User.SecurityData, aux.ToList());
-                                    // aux is a lazy query over SelectedItems, and removing
+                                    DeleteMessage.Delete(SystemSession.Instance.User.SecurityData, senderMessages.ToList());
+                                    // senderMessages is a lazy query over SelectedItems, and removing
                                     // messages from the bound collection also changes the
                                     // selection. Copying it to a list first keeps the loop from
                                     // enumerating a collection that changes under it.
-                                    var messagesToRemove = new List<Message>(aux);                                    
+                                    var messagesToRemove = new List<Message>(senderMessages);                                    
                                     foreach (var msg in messagesToRemove)
                                     {
                                         var messageToRemove = msg;
@@ -345,11 +345,11 @@ namespace ZenleRa
                                     }
                                 }
                                 
-                                aux = selectedMessages.Where(m => m.From == manager.PersonId);
-                                if (aux != null && aux.Count() > 0)
+                                senderMessages = selectedMessages.Where(m => m.From == manager.PersonId);
+                                if (senderMessages != null && senderMessages.Count() > 0)
                                 {
-                                    DeleteMessage.Delete(SystemSession.Instance.User.SecurityData, aux.ToList());
-                                    var messagesToRemove = new List<Message>(aux);
+                                    DeleteMessage.Delete(SystemSession.Instance.User.SecurityData, senderMessages.ToList());
+                                    var messagesToRemove = new List<Message>(senderMessages);
                                     foreach (var msg in messagesToRemove)
                                     {
                                         var messageToRemove = msg;
@@ -389,11 +389,11 @@ namespace ZenleRa
                             // The same two-pass split by sender as in delete applies here.
                             // Messages marked private are removed from the visible list after the
                             // server call.
-                            var aux = selectedMessages.Where(m => m.From == SystemSession.Instance.User.SecurityData.PersonId);
-                            if (aux != null && aux.Count() > 0)
+                            var senderMessages = selectedMessages.Where(m => m.From == SystemSession.Instance.User.SecurityData.PersonId);
+                            if (senderMessages != null && senderMessages.Count() > 0)
                             {
-                                SetPrivateMessage.SetPrivate(SystemSession.Instance.User.SecurityData, aux.ToList(), true);
-                                var messagesToRemove = new List<Message>(aux);
+                                SetPrivateMessage.SetPrivate(SystemSession.Instance.User.SecurityData, senderMessages.ToList(), true);
+                                var messagesToRemove = new List<Message>(senderMessages);
                                 foreach (var msg in messagesToRemove)
                                 {
                                     var messageToRemove = msg;
@@ -401,11 +401,11 @@ namespace ZenleRa
                                 }
                             }
                         
-                             aux = selectedMessages.Where(m => m.From == manager.PersonId);
-                            if (aux != null && aux.Count() > 0)
+                             senderMessages = selectedMessages.Where(m => m.From == manager.PersonId);
+                            if (senderMessages != null && senderMessages.Count() > 0)
                             {
-                                SetPrivateMessage.SetPrivate(SystemSession.Instance.User.SecurityData, aux.ToList(), true);
-                                var messagesToRemove = new List<Message>(aux);
+                                SetPrivateMessage.SetPrivate(SystemSession.Instance.User.SecurityData, senderMessages.ToList(), true);
+                                var messagesToRemove = new List<Message>(senderMessages);
                                 foreach (var msg in messagesToRemove)
                                 {
                                     var messageToRemove = msg;

@@ -89,8 +89,8 @@ namespace ZenleRa
         {
             try
             {
-                SelmeviaWindow h = new SelmeviaWindow();
-                h.Show();
+                SelmeviaWindow selmeviaWindow = new SelmeviaWindow();
+                selmeviaWindow.Show();
                 this.Close();
             }
             catch (Exception e)

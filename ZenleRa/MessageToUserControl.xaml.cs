@@ -47,10 +47,10 @@ namespace ZenleRa
         {
             ContactForMessageUserControl contact = null;
 
-            Contact socialContact = listViewSearchedContacts.SelectedItem as Contact;
-            if (socialContact != null)
+            Contact selectedContact = listViewSearchedContacts.SelectedItem as Contact;
+            if (selectedContact != null)
             {
-                contact = new ContactForMessageUserControl(socialContact.PersonId, socialContact.Name);
+                contact = new ContactForMessageUserControl(selectedContact.PersonId, selectedContact.Name);
             }
             else
             {

@@ -142,8 +142,8 @@ namespace ZenleRa
 			try
 			{
 				// No is the default button, so pressing Enter does not delete.
-				var selected = System.Windows.MessageBox.Show(SelmeviaDictionary.confirm_DeleteChat, SelmeviaDictionary.confirm_Title, MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No);
-				if (selected == MessageBoxResult.Yes)
+				var result = System.Windows.MessageBox.Show(SelmeviaDictionary.confirm_DeleteChat, SelmeviaDictionary.confirm_Title, MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No);
+				if (result == MessageBoxResult.Yes)
 				{
 					var recent = (this.listViewRecents.SelectedItem as RecentMessage);
 

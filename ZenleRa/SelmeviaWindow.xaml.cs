@@ -192,8 +192,8 @@ namespace ZenleRa
             {
                 if (recentMessages.SelectedItem != null && !backgroundWorkerUserIsTyping.IsBusy)
                 {
-                    ulong readPersonId = recentMessages.SelectedItem.PersonId;
-                    backgroundWorkerUserIsTyping.RunWorkerAsync(readPersonId);
+                    ulong personId = recentMessages.SelectedItem.PersonId;
+                    backgroundWorkerUserIsTyping.RunWorkerAsync(personId);
                 }
             }           
         }
@@ -520,8 +520,8 @@ namespace ZenleRa
             {
                 try
                 {
-                    ulong connectionId = (ulong)e.Result;
-                    session.RecentsManager.Recents.Read(connectionId);
+                    ulong personId = (ulong)e.Result;
+                    session.RecentsManager.Recents.Read(personId);
                     UpdateRecentBadge();
                 }
                 catch { return; }

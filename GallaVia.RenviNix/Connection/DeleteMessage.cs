@@ -32,7 +32,7 @@ namespace GallaVia.RenviNix.Connection
             {
                 UInt64 idPersonTo = 0;
                 UInt64 idPersonFrom = 0;
-                var jsonBuilder = new StringBuilder();
+                var chatIds = new StringBuilder();
                 // Builds a comma list of ids, for example ids 5, 9 and 12 give "5,9,12".
                 for (int i = 0; i < messages.Count(); i++)
                 {
@@ -40,14 +40,14 @@ namespace GallaVia.RenviNix.Connection
                     {
                         idPersonTo = messages[i].To;
                         idPersonFrom = messages[i].From;
-                        jsonBuilder.AppendFormat("{0}", messages[i].Id);
+                        chatIds.AppendFormat("{0}", messages[i].Id);
                     }
                     else
                     {
-                        jsonBuilder.AppendFormat(",{0}", messages[i].Id);
+                        chatIds.AppendFormat(",{0}", messages[i].Id);
                     }
                 }
-                return Delete(security, idPersonTo, idPersonFrom, jsonBuilder.ToString());
+                return Delete(security, idPersonTo, idPersonFrom, chatIds.ToString());
             }
             catch (Exception)
             {

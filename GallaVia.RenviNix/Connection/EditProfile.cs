@@ -45,23 +45,23 @@ namespace GallaVia.RenviNix.Connection
                 var bFirstBoundary = encoding.GetBytes("\r\n--" + boundary + "\r\n");
                 var boundaryFormat = "\r\n--" + boundary +
                     "\r\nContent-Disposition: form-data; name=\"{0}\";\r\n\r\n{1}";
-                var jsonBuilder = new StringBuilder();
+                var builder = new StringBuilder();
                 // Each part opens with CRLF, two dashes and the boundary, so the body starts with
                 // a blank line before the first boundary.
-                jsonBuilder.AppendFormat(boundaryFormat, "person_id", user.SecurityData.PersonId);
-                jsonBuilder.AppendFormat(boundaryFormat, "device_id", user.SecurityData.DeviceId);
-                jsonBuilder.AppendFormat(boundaryFormat, "access_code", user.SecurityData.AccessCode);
+                builder.AppendFormat(boundaryFormat, "person_id", user.SecurityData.PersonId);
+                builder.AppendFormat(boundaryFormat, "device_id", user.SecurityData.DeviceId);
+                builder.AppendFormat(boundaryFormat, "access_code", user.SecurityData.AccessCode);
                 // The existing picture URL is sent only when no new file is uploaded.
                 if (String.IsNullOrWhiteSpace(fileName))
-                    jsonBuilder.AppendFormat(boundaryFormat, "pic_url", user.ImageUrl);
+                    builder.AppendFormat(boundaryFormat, "pic_url", user.ImageUrl);
 
                 if (!String.IsNullOrWhiteSpace(name))
-                    jsonBuilder.AppendFormat(boundaryFormat, "name", name);
+                    builder.AppendFormat(boundaryFormat, "name", name);
 
                 if (!String.IsNullOrWhiteSpace(cellNumber))
-                    jsonBuilder.AppendFormat(boundaryFormat, "cellnumber", cellNumber);
+                    builder.AppendFormat(boundaryFormat, "cellnumber", cellNumber);
 
-                var dataByte = encoding.GetBytes(jsonBuilder.ToString());
+                var dataByte = encoding.GetBytes(builder.ToString());
                 Stream stream = new MemoryStream(); 
                 stream.Write(dataByte, 0, dataByte.Length);
 
@@ -71,10 +71,10 @@ namespace GallaVia.RenviNix.Connection
                     string file_name = fileName.Split(new string[] { "\\" }, StringSplitOptions.None).Last();
                     stream.Write(bFirstBoundary, 0, bFirstBoundary.Length);
                     // The part is always labelled image/jpg, whatever the file's real type.
-                    string file_type = "Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\nContent-Type: image/jpg\r\n\r\n";
-                    string com_type = String.Format(file_type, "userfile", file_name);
-                    byte[] com_type_bytes = encoding.GetBytes(com_type);
-                    stream.Write(com_type_bytes, 0, com_type_bytes.Length);
+                    string headerFormat = "Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\nContent-Type: image/jpg\r\n\r\n";
+                    string header = String.Format(headerFormat, "userfile", file_name);
+                    byte[] headerBytes = encoding.GetBytes(header);
+                    stream.Write(headerBytes, 0, headerBytes.Length);
 
                     //Reading the file
                     using (FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read))
@@ -145,12 +145,12 @@ namespace GallaVia.RenviNix.Connection
             if (error.First() != null)
                 throw new Exception(error.First().ToString());
 
-            var user =
+            var thumbUrls =
                 from xml in document.Elements("user") 
                 where xml.HasElements
                 select GallaVia.RenviNix.Utilitys.XmlValueConverter.ToString(xml.Element("file_thumb_url"));
             // First throws if the document has no user element with children.
-            return user.First();
+            return thumbUrls.First();
         }
     }
 }

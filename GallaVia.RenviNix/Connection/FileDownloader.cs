@@ -33,7 +33,7 @@ namespace GallaVia.RenviNix.Connection
 				httpWebRequest.Timeout = 1000000;
 
 				using (var response = httpWebRequest.GetResponse())
-				using (var httpWebResponse = response.GetResponseStream())
+				using (var responseStream = response.GetResponseStream())
 				// cria o arquivo de destino
 				using (Stream destinationStream = File.Open(destinationPath, FileMode.Create))
 				{
@@ -42,12 +42,12 @@ namespace GallaVia.RenviNix.Connection
 					int bufferSize = 256;
 					byte[] buffer = new byte[bufferSize];
 
-					int readCount = httpWebResponse.Read(buffer, 0, bufferSize);
+					int readCount = responseStream.Read(buffer, 0, bufferSize);
 					while (readCount > 0)
 					{
 						destinationStream.Write(buffer, 0, readCount);
 
-						readCount = httpWebResponse.Read(buffer, 0, bufferSize);
+						readCount = responseStream.Read(buffer, 0, bufferSize);
 					}
 				}
 			}
