@@ -152,7 +152,7 @@ namespace ZenleRa
         {
             // This button is visible only when a Facebook entry with a user name exists. The first
             // such entry's user name goes into the link.
-            var contactSocial = Contact.SocialContacts.DefaultIfEmpty((SocialContact)null).FirstOrDefault(s => s.ComType == ContactType.Facebook && !string.IsNullOrWhiteSpace(s.UserName));
+            var contactSocial = Contact.SocialContacts.DefaultIfEmpty(null).FirstOrDefault(s => s.ComType == ContactType.Facebook && !string.IsNullOrWhiteSpace(s.UserName));
             if (contactSocial != null)
             {
                 string linkProfile = string.Format("http://api.chatprofiles.example/iphone/facebook.php?profile_id={0}&device=iPad", contactSocial.UserName);
@@ -165,7 +165,7 @@ namespace ZenleRa
 
         private void buttonProfileTwitter_Click(object sender, RoutedEventArgs e)
         {
-            var contactSocial = Contact.SocialContacts.DefaultIfEmpty((SocialContact)null).FirstOrDefault(s => s.ComType == ContactType.Twitter && !string.IsNullOrWhiteSpace(s.UserName));
+            var contactSocial = Contact.SocialContacts.DefaultIfEmpty(null).FirstOrDefault(s => s.ComType == ContactType.Twitter && !string.IsNullOrWhiteSpace(s.UserName));
             if (contactSocial != null)
             {
                 string linkProfile = string.Format("http://api.chatprofiles.example/iphone/facebook.php?profile_id=twitter_pessoa_id&postId={0}&device=iPad", contactSocial.UserName);

@@ -340,8 +340,7 @@ namespace ZenleRa
                                     var messagesToRemove = new List<Message>(senderMessages);                                    
                                     foreach (var msg in messagesToRemove)
                                     {
-                                        var messageToRemove = msg;
-                                        manager.Messages.Remove(messageToRemove);                                        
+                                        manager.Messages.Remove(msg);                                        
                                     }
                                 }
                                 
@@ -352,8 +351,7 @@ namespace ZenleRa
                                     var messagesToRemove = new List<Message>(senderMessages);
                                     foreach (var msg in messagesToRemove)
                                     {
-                                        var messageToRemove = msg;
-                                        manager.Messages.Remove(messageToRemove);
+                                        manager.Messages.Remove(msg);
                                     }                                    
                                 }                            
                             }
@@ -396,8 +394,7 @@ namespace ZenleRa
                                 var messagesToRemove = new List<Message>(senderMessages);
                                 foreach (var msg in messagesToRemove)
                                 {
-                                    var messageToRemove = msg;
-                                    manager.Messages.Remove(messageToRemove);
+                                    manager.Messages.Remove(msg);
                                 }
                             }
                         
@@ -408,8 +405,7 @@ namespace ZenleRa
                                 var messagesToRemove = new List<Message>(senderMessages);
                                 foreach (var msg in messagesToRemove)
                                 {
-                                    var messageToRemove = msg;
-                                    manager.Messages.Remove(messageToRemove);
+                                    manager.Messages.Remove(msg);
                                 }                            
                             }
                         

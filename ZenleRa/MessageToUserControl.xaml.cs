@@ -149,9 +149,9 @@ namespace ZenleRa
                     List<User> users = filtrados.Cast<User>().ToList();
 
                     //Quitamos el propio usuario de entre los resultados
-                    int removedUsers = users.RemoveAll(u => u.SecurityData.PersonId == SystemSession.Instance.User.SecurityData.PersonId);
+                    users.RemoveAll(u => u.SecurityData.PersonId == SystemSession.Instance.User.SecurityData.PersonId);
                     
-                    filtrados = users as IEnumerable<object>;
+                    filtrados = users;
                 }
                 else
                 {

@@ -19,12 +19,11 @@ namespace ZenleRa
         {
             InitializeComponent();
 
-            // The fields are filled from the current session user, and the casts throw if that
-            // user is not a Person.
-            SetImageUser(((Person)User).ImageUrl);
-            textBlockName.Text = ((Person)User).Name;
+            // The fields are filled from the current session user.
+            SetImageUser(User.ImageUrl);
+            textBlockName.Text = User.Name;
             textBoxName.Text = textBlockName.Text;
-            textBoxPhone.Text = ((Person)User).CellNumber;
+            textBoxPhone.Text = User.CellNumber;
         }
 
         /// <summary>

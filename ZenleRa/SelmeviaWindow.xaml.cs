@@ -83,8 +83,7 @@ namespace ZenleRa
             backgroundWorkerSetRead.DoWork += new DoWorkEventHandler(backgroundWorkerSetRead_DoWork);
             backgroundWorkerSetRead.RunWorkerCompleted += new RunWorkerCompletedEventHandler(backgroundWorkerSetRead_RunWorkerCompleted);
 
-            // The cast throws if the session user is not a Person.
-            SetImageProfile(((Person)session.User).ImageUrl);
+            SetImageProfile(session.User.ImageUrl);
             recentMessages.NewMessageRequested += (s, e) => { listViewMessages.NewMessageMode = true; };
             recentMessages.SelectionChanged += new RecentMessegeSelectionChanged(recentMessages_SelectionChanged);
             contacts.ContactDetailsChatSelmevia += new ContactChanged(contactDetails_ContactDetailsChatSelmevia);
@@ -283,8 +282,7 @@ namespace ZenleRa
                 {
                     try
                     {
-                        string fileFullPath = dlg.FileName;
-                        ea.Result = AddFile.Add(session.User.SecurityData, fileFullPath, FileType.Chat_Person, personId);
+                        ea.Result = AddFile.Add(session.User.SecurityData, dlg.FileName, FileType.Chat_Person, personId);
                     }
                     catch (Exception)
                     {
@@ -411,15 +409,14 @@ namespace ZenleRa
             ProfilePopup profile = new ProfilePopup();
             // The popup is shown modeless; the thumbnail here is refreshed only when it reports a
             // successful save.
-            profile.ProfileUpdated += new EventHandler((s, ea) => { SetImageProfile(((Person)session.User).ImageUrl); });
+            profile.ProfileUpdated += new EventHandler((s, ea) => { SetImageProfile(session.User.ImageUrl); });
             profile.Show();            
         }
 
 
         private void contactDetails_ContactDetailsChatSelmevia(Contact contact)
         {
-            // The cast throws if the contact is not a Person.
-            listViewMessages.ContactName = ((Person)contact).Name;
+            listViewMessages.ContactName = contact.Name;
             if (session.PrivateMode)
                 listViewMessages.Manager = session.PrivateContactMessages[contact.PersonId];
             else
@@ -456,7 +453,7 @@ namespace ZenleRa
             Uri imageUri;
             // A null, empty or relative URL fails TryCreate, so the packaged placeholder image is
             // shown instead.
-            if (!Uri.TryCreate(((Person)session.User).ImageUrl, UriKind.Absolute, out imageUri))
+            if (!Uri.TryCreate(session.User.ImageUrl, UriKind.Absolute, out imageUri))
             {
                 imageUri = new Uri("/ZenleRa;component/Images/photoframe.png", UriKind.Relative);
             }
