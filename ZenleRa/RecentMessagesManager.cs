@@ -163,10 +163,10 @@ namespace ZenleRa {
                 this.recents.TotalMessagesNotRead = newRecents.TotalMessagesNotRead;
                                 
                 // Iterates a copy because Remove changes recents.Recents.
-                List<RecentMessage> removeRecents = new List<RecentMessage>(recents.Recents);
+                List<RecentMessage> currentRecents = new List<RecentMessage>(recents.Recents);
                 // Faz a remoção dos recents desnecessários;
                 // Entende-se por recent desnecessáio aquele que a pessoa removeu da conversation ou foi removida.
-                foreach(RecentMessage item in removeRecents) {
+                foreach(RecentMessage item in currentRecents) {
                     RecentMessage recent = null;
                     try {
                         // SingleOrDefault throws if the server returns the same PersonId twice;
