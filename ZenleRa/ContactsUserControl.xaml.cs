@@ -235,19 +235,15 @@ namespace ZenleRa
 				{
 					// When the server call throws after the user confirms, the contact stays in
 					// the list and the delete warning shows.
-					try
-					{
-						Contact contact = listViewContatos.SelectedItem as Contact;
+					Contact contact = listViewContatos.SelectedItem as Contact;
 
-						EditContact.Edit(this.session.User.SecurityData, contact.PersonId, 0, null, null, true, null);
-						this.manager.Contacts.Remove(contact);
+					EditContact.Edit(this.session.User.SecurityData, contact.PersonId, 0, null, null, true, null);
+					this.manager.Contacts.Remove(contact);
 
-						// After the server delete, the contact is also dropped from recents and
-						// from the stored messages, so neither keeps an entry for it.
-						this.session.RecentsManager.Recents.Remove(contact.PersonId);
-						this.session.ContactMessages.Remove(contact.PersonId);
-					}
-					catch { MessageBox.Show(ErrorMessages.contacts_Delete, "Ooops", MessageBoxButton.OK, MessageBoxImage.Warning); }
+					// After the server delete, the contact is also dropped from recents and
+					// from the stored messages, so neither keeps an entry for it.
+					this.session.RecentsManager.Recents.Remove(contact.PersonId);
+					this.session.ContactMessages.Remove(contact.PersonId);
 				}
 
             }
